@@ -98,9 +98,7 @@ namespace UpdateHelpTool
     }
 
     /// <summary>
-    /// Re-encodes only the field arrays. The header array built by FillHeader is not rebuilt, so a
-    /// byte order set later does not reach the magic token or the versions already placed in the
-    /// header.
+    /// Re-encodes only the field arrays; SetByteOrder then rebuilds the header array from them.
     /// </summary>
     private void SetByteOrderDependencies()
     {
@@ -332,6 +330,8 @@ namespace UpdateHelpTool
     {
       mByteOrder = Order;
       SetByteOrderDependencies();
+      mHeaderArray = new byte[0];
+      FillHeader();
     }
 
     public void SetAlignment(eAlignment AlignType)
