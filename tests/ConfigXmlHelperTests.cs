@@ -9,7 +9,7 @@ unsafe class ElementReader : ConfigXmlHelper
     {
         string path = Path.GetTempFileName();
         File.WriteAllText(path, xml);
-        fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+        fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
         xrd = XmlReader.Create(fs);
         XmlDocument doc = new XmlDocument();
         doc.Load(xrd);
