@@ -95,6 +95,7 @@ public class UpdateHelpToolTests : IDisposable
 
         byte[] header = File.ReadAllBytes(Image).Take(12).ToArray();
         Assert.Equal(new byte[] { 0xFF, 0x00, 0xAA, 0x55, 0, 1, 0, 1, 0, 0, 0, 77 }, header);
+        Assert.Equal(new[] { "#define ABIN_OFFSET\t\t\t\t0x0000000000000040" }, Defines());
     }
 
     [Fact]

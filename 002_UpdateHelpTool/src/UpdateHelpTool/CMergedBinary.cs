@@ -241,7 +241,7 @@ namespace UpdateHelpTool
 
     /// <summary>
     /// Little-endian prints at least 8 hex digits (0x00000040 for 64). Big-endian prints the 8
-    /// bytes from BitConverter one by one without leading zeros.
+    /// bytes most significant first, two digits each (0x0000000000000040 for 64).
     /// </summary>
     private string uLongToHex(ulong value)
     {
@@ -249,9 +249,11 @@ namespace UpdateHelpTool
       if (mByteOrder == eByteOrder.BIG_ENDIAN)
       {
         byte[] temp = BitConverter.GetBytes(value);
+        if (BitConverter.IsLittleEndian)
+          Array.Reverse(temp);
         for (int i = 0; i < temp.Length; i++)
         {
-          HexValue += temp[i].ToString("X1");  // convert to hex string
+          HexValue += temp[i].ToString("X2");  // convert to hex string
         }
       }
       else

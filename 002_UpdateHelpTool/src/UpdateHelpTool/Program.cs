@@ -36,10 +36,10 @@ namespace UpdateHelpTool
     {
       StartPath = Environment.CurrentDirectory;
       RefPath = ReferencePath;
-      // OSDL_SYS must be set in the environment; the TrimEnd call stops a trailing backslash from
-      // doubling the separator when the fonts path is appended.
+      // OSDL_SYS must be set in the environment, else CheckNeededPaths fails; the TrimEnd call stops
+      // a trailing backslash from doubling the separator when the fonts path is appended.
       OsdlSysPath = Environment.GetEnvironmentVariable("OSDL_SYS");
-      OsdlSysPath = OsdlSysPath.TrimEnd('\\');
+      OsdlSysPath = OsdlSysPath?.TrimEnd('\\');
       FontsPath = OsdlSysPath + FontsPath;
       ConfigPath = RefPath;
       OSDLPath = utilities.GetParentPath(RefPath) + OSDLPath;
@@ -50,7 +50,7 @@ namespace UpdateHelpTool
 
     private bool CheckNeededPaths()
     {
-      if (!utilities.CheckPathExists(OsdlSysPath))
+      if (string.IsNullOrEmpty(OsdlSysPath) || !utilities.CheckPathExists(OsdlSysPath))
         return false;
       if (!utilities.CheckPathExists(FontsPath))
         return false;
@@ -148,7 +148,8 @@ namespace UpdateHelpTool
 
     /// <summary>
     /// Runs the font-preparation batch in the fonts folder and waits up to 60 seconds. Returns
-    /// false on timeout or if the process cannot start; the exit code is not checked.
+    /// false on timeout, after stopping the batch, or if the process cannot start; the exit code is
+    /// not checked.
     /// </summary>
     private bool DoTBatch()
     {
@@ -161,6 +162,11 @@ namespace UpdateHelpTool
       {
         process.Start();
         process_successful = process.WaitForExit(60000);    /* 60s */
+        if (!process_successful)
+        {
+          process.Kill();
+          process.WaitForExit();
+        }
         int returnValue = process.ExitCode;
         process.Close();
       }
@@ -194,11 +200,11 @@ namespace UpdateHelpTool
           execution_successful = AddOsdlFileDirect(val, ref mergedBinFile);
           break;
         case "ADD_FONT":
-          // The batch runs once, before the first font is added. If it fails, it is tried again on
-          // the next ADD_FONT.
+          // The batch runs once, before the first font is added. If it fails, the font is not added
+          // and the build stops.
           if (!TBatchProcessed)
             TBatchProcessed = DoTBatch();
-          execution_successful = AddFontFileDirect(val, ref mergedBinFile);
+          execution_successful = TBatchProcessed && AddFontFileDirect(val, ref mergedBinFile);
           break;
         case "ADD_TEXT":
           execution_successful = AddTextFile(val, ref mergedBinFile);
