@@ -248,9 +248,7 @@ namespace UpdateHelpTool
       string HexValue = "0x";
       if (mByteOrder == eByteOrder.BIG_ENDIAN)
       {
-        byte[] temp = BitConverter.GetBytes(value);
-        if (BitConverter.IsLittleEndian)
-          Array.Reverse(temp);
+        byte[] temp = utilities.SwapByteArrayOrder(value);
         for (int i = 0; i < temp.Length; i++)
         {
           HexValue += temp[i].ToString("X2");  // convert to hex string
