@@ -3,8 +3,6 @@ using System.IO;
 
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.VisualC;
-using System.Runtime.InteropServices;
 
 class ConfigXmlHelper : IDisposable 
 {
@@ -21,7 +19,7 @@ protected XmlReader xrd;
     }
 
     // Dispose
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         // Streams are closed only on an explicit Dispose, not on the false path.
         if (disposing == true)
