@@ -61,7 +61,6 @@ protected XmlReader xrd;
         string name_str = null;
         string getval = null;
         XmlNode node = null;
-        XmlAttribute xalist = null;
         uint getdata = default_val;
 
         {
@@ -71,11 +70,9 @@ protected XmlReader xrd;
             node = col.GetNamedItem(name_str);
             if (node != null)
             {
-                xalist = (XmlAttribute)col.GetNamedItem(name_str);
                 getval = col.GetNamedItem(name_str).Value;
                 uint parsed;
-                bool tryparse = uint.TryParse(getval, out parsed);
-                if (tryparse == true)
+                if (uint.TryParse(getval, out parsed))
                 {
                     getdata = parsed;
                 }
@@ -105,7 +102,6 @@ protected XmlReader xrd;
         string name_str = null;
         string getval = null;
         XmlNode node = null;
-        XmlAttribute xalist = null;
         int getdata = default_val;
 
         {
@@ -114,12 +110,10 @@ protected XmlReader xrd;
             node = col.GetNamedItem(name_str);
             if (node != null)
             {
-                xalist = (XmlAttribute)col.GetNamedItem(name_str);
                 getval = col.GetNamedItem(name_str).Value;
                 //check if number
                 int parsed;
-                bool tryparse = Int32.TryParse(getval, out parsed);
-                if (tryparse ==  true)
+                if (Int32.TryParse(getval, out parsed))
                 {
                     getdata = parsed;
                 }
