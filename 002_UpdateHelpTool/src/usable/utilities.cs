@@ -56,7 +56,7 @@ namespace usable
     public static string[] ReadFileToStringArray(string FileName, string FilePath)
     {
       string fullFileName = FilePath + "\\" + FileName;
-      string[] ResultArray = new string[(UInt32)utilities.CountLines(FileName, FilePath)];
+      string[] ResultArray = new string[utilities.CountLines(FileName, FilePath)];
       StreamReader fp = new StreamReader(fullFileName);
 
       for (int i = 0; i < ResultArray.Length; i++)
@@ -300,7 +300,7 @@ namespace usable
     /// </summary>
     public static bool StartsWithNumeric(string CheckThisString)
     {
-      char c = Convert.ToChar(CheckThisString[0]);
+      char c = CheckThisString[0];
       if (Char.IsNumber(c))
         return true;
       return false;
