@@ -70,7 +70,7 @@ protected XmlReader xrd;
             node = col.GetNamedItem(name_str);
             if (node != null)
             {
-                getval = col.GetNamedItem(name_str).Value;
+                getval = node.Value;
                 uint parsed;
                 if (uint.TryParse(getval, out parsed))
                 {
@@ -110,7 +110,7 @@ protected XmlReader xrd;
             node = col.GetNamedItem(name_str);
             if (node != null)
             {
-                getval = col.GetNamedItem(name_str).Value;
+                getval = node.Value;
                 //check if number
                 int parsed;
                 if (Int32.TryParse(getval, out parsed))
